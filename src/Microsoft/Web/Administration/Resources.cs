@@ -1,0 +1,9 @@
+namespace Microsoft.Web.Administration {
+
+    /// <summary>
+    /// The messages of this library.
+    /// </summary>
+    internal static class Resources {
+        internal const string BindingInvalidHttpsBinding = "The binding information must have the form ip:port:hostname.";
+    }
+}
