@@ -345,7 +345,7 @@ namespace BindingChanges {
                         // This step runs only when the original protocol was https, matched
                         // case-insensitively.
                         if (string.Equals(_protocol, Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase)) {
-                            CertificateHelpers.HttpServiceConfig.PNutoMiN5(_endPoint);
+                            CertificateHelpers.HttpServiceConfig.DeleteSslBinding(_endPoint);
                         }
                         // The new binding is made only for https with both an end point and a
                         // hash. For an https to http change only the step above runs. When old and

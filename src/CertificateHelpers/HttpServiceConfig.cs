@@ -212,10 +212,10 @@ The application id.
             settings.CertHash = m;
             settings.AppId = DefaultAppId;
             // o is used as the certificate store name, not as an app id. A null, empty or
-            // whitespace value becomes the literal text "NULL".
+            // whitespace value becomes the personal store, "MY".
             if ((o == null) || string.IsNullOrEmpty(o.Trim()))
             {
-                settings.CertStoreName = "NULL";
+                settings.CertStoreName = MyStoreName;
             }
             else
             {

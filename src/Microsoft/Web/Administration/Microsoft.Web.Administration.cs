@@ -394,7 +394,7 @@ namespace Microsoft.Web.Administration {
             // Uses the cached fields without reparsing, so the output reflects the last parse done
             // by EndPoint, Host or IsIPPortHostBinding.
             if (_isIPPortHostBinding == false) {
-                return "[protocol='" + this.Protocol + "', bindingInformation='" + this.BindingInformation;
+                return "[protocol='" + this.Protocol + "', bindingInformation='" + this.BindingInformation + "']";
             }
             else {
                 string ipAddress = null;
