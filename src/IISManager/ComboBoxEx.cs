@@ -21,6 +21,20 @@ namespace IISManager
         private System.Drawing.Image deleteImage;
         private Dictionary<DrawItemEventArgs, Rectangle> itemButtonRects;
 
+        /// <summary>
+        /// Items are owner-drawn at a fixed height; DrawItem records each item's button area, and
+        /// once the handle exists the drop-down list window is subclassed to catch clicks there.
+        /// </summary>
+        public ComboBoxEx()
+        {
+            this.itemButtonRects = new Dictionary<DrawItemEventArgs, Rectangle>();
+            this.nativeCombo = new NativeComboClass();
+            this.deleteImage = (System.Drawing.Image) new ComponentResourceManager(typeof(ComboBoxEx)).GetObject("deleteImage");
+            base.DrawMode = DrawMode.OwnerDrawFixed;
+            base.DrawItem += new DrawItemEventHandler(this.ComboBoxDrawItem);
+            base.HandleCreated += new EventHandler(this.OnComboHandleCreated);
+        }
+
         [DllImport("user32", EntryPoint = "GetComboBoxInfo")]
         private static extern int GetComboBoxInfo(IntPtr hwnd, ref ComboInfo info);
 
