@@ -41,6 +41,21 @@ namespace IISManager
 		//Form1 的必需的组件
 		private System.ComponentModel.IContainer components;
 
+		/// <summary>
+		/// Restores the saved preferences before the window is built, and starts the licence check
+		/// on a background thread.
+		/// </summary>
+		public Form1()
+		{
+			base.Load += new EventHandler(this.Form1_Load);
+			// A missing or unreadable value reads as false.
+			bool.TryParse(IniFile.ReadValue("SET", "EXEMODEL"), out exeMode);
+			bool.TryParse(IniFile.ReadValue("SET", "APPPOOL32BIT"), out appPool32Bit);
+			bool.TryParse(IniFile.ReadValue("SET", "NEEDADDWWW"), out SiteProvisioner.VerboseLogging);
+			this.InitializeComponent();
+			new Thread(new ThreadStart(this.CheckRegist)) { IsBackground = true }.Start();
+		}
+
         private Button withEventsField_BT_register;
         private TextBox withEventsField_tbInfo;
         private LinkLabel withEventsField_LinkLabel1;
@@ -179,7 +194,6 @@ namespace IISManager
             this.WebBrowser1.Name = "WebBrowser1";
             this.WebBrowser1.Size = new System.Drawing.Size(369, 449);
             this.WebBrowser1.TabIndex = 23;
-            this.WebBrowser1.Url = new System.Uri("", System.UriKind.Absolute);
             //
             //Button1
             //
@@ -1382,6 +1396,19 @@ namespace IISManager
 		{
 			ApplicationController.ShowRegisterForm(this);
 		}
+
+		/// <summary>
+		/// F1 opens the About dialog, modal over the main window, whichever control has the focus.
+		/// </summary>
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			if (keyData == Keys.F1)
+			{
+				MyServices.MyHost.Forms.GetDialog().ShowDialog(this);
+				return true;
+			}
+			return base.ProcessCmdKey(ref msg, keyData);
+		}
         /// <summary>
         /// Pipes the command into powershell.exe through standard input, followed by "Exit".
         /// ReadToEnd returns only after that Exit line has ended the process.
@@ -1578,7 +1605,7 @@ namespace IISManager
                     bool p32 = appPool32Bit;
                     bool ppath = exeMode;
                     // With six or seven fields the code reads them as
-                    // name|dir|domains|port|EXE|32-bit, plus an optional new site name. An empty
+                    // name|dir|port|domains|EXE|32-bit, plus an optional new site name. An empty
                     // dir field keeps the default directory.
                     if (items.Length == 6 || items.Length == 7)
                     {
@@ -1586,8 +1613,8 @@ namespace IISManager
                         {
                             siteDir = items[1];
                         }
-                        siteDomains = items[2];
-                        ips = items[3];
+                        ips = items[2];
+                        siteDomains = items[3];
                         // A flag field turns its option on when it holds the checkbox caption or
                         // "true" in any case. Any other value keeps the saved preference; it never
                         // turns the option off.
@@ -1760,8 +1787,8 @@ namespace IISManager
                 {
                     siteDir = items[1];
                 }
-                siteDomains = items[2];
-                ips = items[3];
+                ips = items[2];
+                siteDomains = items[3];
                 if (items[4].Trim().Equals("EXE模式") | items[4].Trim().ToLower().Equals("true"))
                 {
                     ppath = true;
@@ -1793,6 +1820,10 @@ namespace IISManager
                 {
                     p32 = true;
                 }
+            }
+            if (!int.TryParse(ips, out sitePort) | sitePort < 1 | sitePort > 65535)
+            {
+                sitePort = 80;
             }
             if (!string.IsNullOrEmpty(siteName))
             {
@@ -1980,8 +2011,8 @@ namespace IISManager
                             // split into three parts is logged, and the row keeps the defaults set
                             // above.
                             string[] items = coll[0].ToString().Split(':');
-                            DataGridView1.Rows[index].Cells["sitePort"].Value = items[2];
-                            DataGridView1.Rows[index].Cells["siteDomains"].Value = items[1];
+                            DataGridView1.Rows[index].Cells["sitePort"].Value = items[1];
+                            DataGridView1.Rows[index].Cells["siteDomains"].Value = items[2];
                         }
                         catch (Exception ex) {
                             File.AppendAllText(string.Format("{0}读取IIS站点出错.log", AppDomain.CurrentDomain.BaseDirectory, DateAndTime.Now.ToString("yyyy-MM-dd")), ex.ToString());
@@ -2275,8 +2306,8 @@ namespace IISManager
                             string[] items = bind.BindingInformation.Split(':');
                             if ((items.Length == 3))
                             {
-                                DataGridView1.Rows[index].Cells["sitePort"].Value = items[2];
-                                DataGridView1.Rows[index].Cells["siteDomains"].Value = items[1];
+                                DataGridView1.Rows[index].Cells["sitePort"].Value = items[1];
+                                DataGridView1.Rows[index].Cells["siteDomains"].Value = items[2];
                                 break;
                             }
                         }
