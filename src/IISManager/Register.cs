@@ -32,6 +32,8 @@ namespace IISManager
             this.Button1.Name = "Button1";
             this.Button1.Size = new Size(75, 23);
             this.Button1.Text = "关闭";
+            base.AutoScaleDimensions = new SizeF(6f, 12f);
+            base.AutoScaleMode = AutoScaleMode.Font;
             base.CancelButton = this.Button1;
             base.ClientSize = new Size(319, 115);
             base.Controls.Add(this.Label1);
