@@ -19,7 +19,7 @@ namespace IISManager
         private DeleteItemHandle deleteItemHandler;
         private NativeComboClass nativeCombo;
         private System.Drawing.Image deleteImage;
-        private Dictionary<DrawItemEventArgs, Rectangle> itemButtonRects;
+        private Dictionary<Rectangle, DrawItemEventArgs> itemButtonRects;
 
         /// <summary>
         /// Items are owner-drawn at a fixed height; DrawItem records each item's button area, and
@@ -27,7 +27,7 @@ namespace IISManager
         /// </summary>
         public ComboBoxEx()
         {
-            this.itemButtonRects = new Dictionary<DrawItemEventArgs, Rectangle>();
+            this.itemButtonRects = new Dictionary<Rectangle, DrawItemEventArgs>();
             this.nativeCombo = new NativeComboClass();
             this.deleteImage = (System.Drawing.Image) new ComponentResourceManager(typeof(ComboBoxEx)).GetObject("deleteImage");
             base.DrawMode = DrawMode.OwnerDrawFixed;
@@ -72,6 +72,11 @@ namespace IISManager
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ComboBoxDrawItem(object sender, DrawItemEventArgs e)
         {
+            // An empty combo box, or one with no selection, draws with index -1: there is no item.
+            if (e.Index < 0)
+            {
+                return;
+            }
             if ((e.State & DrawItemState.Selected) != DrawItemState.None)
             {
                 LinearGradientBrush selectedBrush = new LinearGradientBrush(e.Bounds, Color.FromArgb(255, 251, 237), Color.FromArgb(255, 236, 181), LinearGradientMode.Vertical);
@@ -79,18 +84,22 @@ namespace IISManager
                 e.Graphics.FillRectangle(selectedBrush, selectedRectangle);
                 Pen borderPen = new Pen(Color.FromArgb(229, 195, 101));
                 e.Graphics.DrawRectangle(borderPen, selectedRectangle);
+                selectedBrush.Dispose();
+                borderPen.Dispose();
             }
             else
             {
                 SolidBrush backBrush = new SolidBrush(Color.FromArgb(217, 223, 230));
                 e.Graphics.FillRectangle(backBrush, e.Bounds);
+                backBrush.Dispose();
             }
             // The button area is 15 by 15 pixels, starting 18 pixels in from the item's right
             // edge. A width of 200 gives x from 182 to 196.
             Rectangle rectangle = new Rectangle(e.Bounds.Width - 0x12, e.Bounds.Y, 15, 15);
             // An area is recorded for every drawn item, selected or not, even though the image
-            // appears only on the selected one.
-            this.itemButtonRects[e] = rectangle;
+            // appears only on the selected one. The item drawn last in an area replaces the one
+            // recorded there before, as when the list scrolls.
+            this.itemButtonRects[rectangle] = e;
             if (((e.State & DrawItemState.Selected) != DrawItemState.None) && (this.deleteImage != null))
             {
                 e.Graphics.DrawImage(this.deleteImage, rectangle);
@@ -102,27 +111,30 @@ namespace IISManager
             StringFormat format = new StringFormat {
                 LineAlignment = StringAlignment.Center
             };
-            e.Graphics.DrawString(s, new Font("ynJjZ4f8ME", 14f), Brushes.Black, layoutRectangle, format);
+            Font font = new Font("ynJjZ4f8ME", 14f);
+            e.Graphics.DrawString(s, font, Brushes.Black, layoutRectangle, format);
+            font.Dispose();
+            format.Dispose();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnListMouseDown(object sender, MouseEventArgs args)
         {
-            using (Dictionary<DrawItemEventArgs, Rectangle>.Enumerator enumerator = this.itemButtonRects.GetEnumerator())
+            using (Dictionary<Rectangle, DrawItemEventArgs>.Enumerator enumerator = this.itemButtonRects.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
-                    KeyValuePair<DrawItemEventArgs, Rectangle> current = enumerator.Current;
-                    // The first recorded area containing the point wins, and its key carries the
-                    // Index of the item drawn there.
-                    if (current.Value.Contains(args.Location))
+                    KeyValuePair<Rectangle, DrawItemEventArgs> current = enumerator.Current;
+                    // The first recorded area containing the point wins, and its value carries the
+                    // Index of the item drawn there last.
+                    if (current.Key.Contains(args.Location))
                     {
                         // Copied to a local so an unsubscribe between the null check and the call
                         // cannot leave it null.
                         DeleteItemHandle handler = this.deleteItemHandler;
                         if (handler != null)
                         {
-                            handler(RuntimeHelpers.GetObjectValue(sender), current.Key);
+                            handler(RuntimeHelpers.GetObjectValue(sender), current.Value);
                         }
                         break;
                     }
