@@ -114,6 +114,11 @@ namespace NetEndpoints
                 port = (string)parts[1];
                 remark = (string)parts[2];
             }
+            else if (parts.Length == 2)
+            {
+                ip = (string)parts[0];
+                port = (string)parts[1];
+            }
             else if (parts.Length > 2)
             {
                 //IPV6特殊文本格式04A1:BC71:1888:F7F3:C07D:6288:6B6D:1D9E:80

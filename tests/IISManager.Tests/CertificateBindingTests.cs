@@ -167,6 +167,7 @@ namespace IISManager.Tests
                 BindingCollection bindings = new ServerManager().Sites["Default Web Site"].Bindings;
                 Assert.Equal("[ip='*', port='443', hostname='']", bindings.Add("*:443:*", "http").ToString());
                 Assert.Equal("[protocol='net.tcp', bindingInformation='808:*']", bindings.Add("808:*", "net.tcp").ToString());
+                Assert.Equal("[ip='*', port='8080', hostname='']", bindings.Add("*:8080", "http").ToString());
             });
         }
     }

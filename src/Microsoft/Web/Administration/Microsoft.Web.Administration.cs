@@ -329,8 +329,8 @@ namespace Microsoft.Web.Administration {
 			// nothing to queue.
 			if (String.IsNullOrEmpty(this.BindingInformation)) return;
 			
-			// Only http and https information is parsed, in the form ip:port:hostname. Other
-			// protocols always keep a null end point and IsIPPortHostBinding false.
+			// Only http and https information is parsed, in the form ip:port:hostname or ip:port.
+			// Other protocols always keep a null end point and IsIPPortHostBinding false.
 			if (IsHttpBinding() || IsHttpsBinding()) {
 				String host;
 				IPEndPoint ep = NetEndpoints.EndpointParser.ParseEndpointWithError(this.BindingInformation, out host);
@@ -582,7 +582,7 @@ namespace Microsoft.Web.Administration {
 			// for http or https, check the binding and queue its certificate
 			if (String.Equals(binding.Protocol, Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase) ||
                 String.Equals(binding.Protocol, Uri.UriSchemeHttp, StringComparison.OrdinalIgnoreCase)) {
-				// it must be of the form ip:port:hostname for https
+				// it must be of the form ip:port:hostname or ip:port for https
 				IPEndPoint ep = NetEndpoints.EndpointParser.ParseEndpoint(binding.BindingInformation);
 				if (ep == null) {
 					throw new ArgumentException(Resources.BindingInvalidHttpsBinding);

@@ -4,6 +4,6 @@ namespace Microsoft.Web.Administration {
     /// The messages of this library.
     /// </summary>
     internal static class Resources {
-        internal const string BindingInvalidHttpsBinding = "The binding information must have the form ip:port:hostname.";
+        internal const string BindingInvalidHttpsBinding = "The binding information must have the form ip:port:hostname or ip:port.";
     }
 }
