@@ -105,6 +105,10 @@ namespace IISManager
         /// every create run.
         /// </summary>
         private int createdCount;
+        /// <summary>
+        /// Set by 停止创建; a create run stops before its next line.
+        /// </summary>
+        private volatile bool stopCreating;
 
 		//注意:  以下过程是 Windows 窗体设计器所必需的
 		//可以使用 Windows 窗体设计器修改它。
@@ -1302,25 +1306,25 @@ namespace IISManager
 		public void ShowInstructions()
 		{
             tbInfo.Text = "IIS版本:";
-            tbInfo.AppendText("使用方法:[站点名]|[站点目录]|[端口(默认配置)]|[域名多个以逗号空格隔开(默认配置)]|[EXE模式(默认配置)]|[32位应用程序池(默认配置)]" + "");
-            tbInfo.AppendText("" + "");
-            tbInfo.AppendText("例子1:" + "");
-            tbInfo.AppendText("站点名（系统环境变量）" + "");
-            tbInfo.AppendText("站点名匹配IIS工具判断站或域名" + "");
-            tbInfo.AppendText("" + "");
-            tbInfo.AppendText("例子2:" + "");
-            tbInfo.AppendText("abc.com|站点路径(不能重复)|端口|www.abc.com,abc.com|true|true" + "");
-            tbInfo.AppendText("abc.com   Server2008可以添加多个域名以空格隔开" + "");
-            tbInfo.AppendText("例子3:" + "");
-            tbInfo.AppendText("abc.com  192.168.0.100 80" + "");
-            tbInfo.AppendText("IP和端口可省略" + "");
-            tbInfo.AppendText("" + "");
-            tbInfo.AppendText("如果选择导入文本文件请不要在单元格样式模式进行编辑。输入单元格状态模式，输入后按ENTER或单击空白处，相当于输入完成了。" + "");
-            tbInfo.AppendText("建议" + "");
-            tbInfo.AppendText("站点名|站点路径（多个纯ip可以、多个域名会 共用一个进程池）" + "");
-            tbInfo.AppendText("站点名|站点路径|端口|绑定域名" + "");
-            tbInfo.AppendText("站点名" + "");
-            tbInfo.AppendText("站点名|站点路径" + "");
+            tbInfo.AppendText("使用方法:[站点名]|[站点目录]|[端口(默认配置)]|[域名多个以逗号空格隔开(默认配置)]|[EXE模式(默认配置)]|[32位应用程序池(默认配置)]" + "\r\n");
+            tbInfo.AppendText("" + "\r\n");
+            tbInfo.AppendText("例子1:" + "\r\n");
+            tbInfo.AppendText("站点名（系统环境变量）" + "\r\n");
+            tbInfo.AppendText("站点名匹配IIS工具判断站或域名" + "\r\n");
+            tbInfo.AppendText("" + "\r\n");
+            tbInfo.AppendText("例子2:" + "\r\n");
+            tbInfo.AppendText("abc.com|站点路径(不能重复)|端口|www.abc.com,abc.com|true|true" + "\r\n");
+            tbInfo.AppendText("abc.com   Server2008可以添加多个域名以空格隔开" + "\r\n");
+            tbInfo.AppendText("例子3:" + "\r\n");
+            tbInfo.AppendText("abc.com  192.168.0.100 80" + "\r\n");
+            tbInfo.AppendText("IP和端口可省略" + "\r\n");
+            tbInfo.AppendText("" + "\r\n");
+            tbInfo.AppendText("如果选择导入文本文件请不要在单元格样式模式进行编辑。输入单元格状态模式，输入后按ENTER或单击空白处，相当于输入完成了。" + "\r\n");
+            tbInfo.AppendText("建议" + "\r\n");
+            tbInfo.AppendText("站点名|站点路径（多个纯ip可以、多个域名会 共用一个进程池）" + "\r\n");
+            tbInfo.AppendText("站点名|站点路径|端口|绑定域名" + "\r\n");
+            tbInfo.AppendText("站点名" + "\r\n");
+            tbInfo.AppendText("站点名|站点路径" + "\r\n");
 
             Microsoft.Win32.RegistryKey Key;
             Key = Registry.LocalMachine;
@@ -1341,8 +1345,8 @@ namespace IISManager
                 // false to the INI file.
                 CheckBox1.Checked = false;
                 CheckBox1.Visible = false;
-                tbInfo.AppendText("windows环境变量检测不到IIS配置" + "");
-                tbInfo.AppendText("EXE模式不可用" + "");
+                tbInfo.AppendText("windows环境变量检测不到IIS配置" + "\r\n");
+                tbInfo.AppendText("EXE模式不可用" + "\r\n");
             }
 		}
 		/// <summary>
@@ -1489,6 +1493,7 @@ namespace IISManager
 		}
 		public void CreateOrUpdate()
 		{
+            stopCreating = false;
             ThreadPool.QueueUserWorkItem(new WaitCallback(CreateOrupdateCallback));
 		}
 		public void CreateOrupdateThread()
@@ -1502,9 +1507,12 @@ namespace IISManager
                 Button1.Enabled = false;
                 Button2.Enabled = false;
                 Button3.Enabled = false;
-                Button4.Enabled = false;
                 tbInfo.Enabled = false;
-                TabControl1.Enabled = false;
+                // The tab control stays enabled so that 停止创建 on the first tab can be clicked.
+                TabPage2.Enabled = false;
+                CheckBox1.Enabled = false;
+                CheckBox2.Enabled = false;
+                CheckBox4.Enabled = false;
             });
 
             try
@@ -1523,6 +1531,10 @@ namespace IISManager
                 });
                 foreach (string endStr in items)
                 {
+                    if (stopCreating)
+                    {
+                        break;
+                    }
                     // createdCount is only ever incremented in this class, so the limit counts
                     // across every run since the form opened. For example, with a limit of 5 and 3
                     // lines in the first run, a second run stops after 2 more lines.
@@ -1571,6 +1583,10 @@ namespace IISManager
                 Button4.Enabled = true;
                 tbInfo.Enabled = true;
                 TabControl1.Enabled = true;
+                TabPage2.Enabled = true;
+                CheckBox1.Enabled = true;
+                CheckBox2.Enabled = true;
+                CheckBox4.Enabled = true;
             });
 		}
 
@@ -1642,12 +1658,12 @@ namespace IISManager
                         }
                         if (items.Length > 2)
                         {
-                            if (items[1].Trim().Equals("EXE模式") | items[1].Trim().ToLower().Equals("true"))
+                            if (items[2].Trim().Equals("EXE模式") | items[2].Trim().ToLower().Equals("true"))
                             {
                                 ppath = true;
                             }
                         }
-                        if (exeModeAvailable || (items.Length > 3 && (items[2].Trim().Equals("32位应用程序池") | items[2].Trim().ToLower().Equals("true"))))
+                        if (exeModeAvailable && (items.Length > 3 && (items[3].Trim().Equals("32位应用程序池") | items[3].Trim().ToLower().Equals("true"))))
                         {
                             p32 = true;
                         }
@@ -1811,12 +1827,12 @@ namespace IISManager
                 }
                 if (items.Length > 2)
                 {
-                    if (items[1].Trim().Equals("EXE模式") | items[1].Trim().ToLower().Equals("true"))
+                    if (items[2].Trim().Equals("EXE模式") | items[2].Trim().ToLower().Equals("true"))
                     {
                         ppath = true;
                     }
                 }
-                if (exeModeAvailable || (items.Length > 3 && (items[2].Trim().Equals("32位应用程序池") | items[2].Trim().ToLower().Equals("true"))))
+                if (exeModeAvailable && (items.Length > 3 && (items[3].Trim().Equals("32位应用程序池") | items[3].Trim().ToLower().Equals("true"))))
                 {
                     p32 = true;
                 }
@@ -2247,7 +2263,7 @@ namespace IISManager
 
 		private void Button4_Click(System.Object sender, System.EventArgs e)
 		{
-			CreateOrUpdate();
+			stopCreating = true;
 		}
         private void ShowAuthorizationFailed()
         {
@@ -2296,7 +2312,7 @@ namespace IISManager
                     {
                     }
                     Microsoft.Web.Administration.ApplicationPool pool = sm.ApplicationPools[site.Applications[0].ApplicationPoolName];
-                    DataGridView1.Rows[index].Cells["P32"].Value = pool.Enable32BitAppOnWin64;
+                    DataGridView1.Rows[index].Cells["P32"].Value = pool != null && pool.Enable32BitAppOnWin64;
                     // Only the first http binding that splits into exactly three parts is shown.
                     // Bindings of other protocols are ignored.
                     foreach (Microsoft.Web.Administration.Binding bind in site.Bindings)

@@ -163,6 +163,7 @@ namespace IISManager.Tests
                 Assert.Equal(new[] { "http *:80:two.test", "http *:80:www.two.test" }, Bindings(Site("two.test")));
                 Assert.True(Directory.Exists(Path.Combine(Base + "WWWRoot", "two.test")));
                 Assert.Equal("false", ServerAutoStart("two.test"));
+                Assert.Equal("false", (string)Pool("two.test").Attribute("enable32BitAppOnWin64"));
 
                 Assert.Null(Site("Default Web Site"));
                 Assert.Equal(new[] { "http *:81:renamed.test", "http *:81:www.renamed.test" }, Bindings(Site("Renamed Site")));
@@ -177,6 +178,14 @@ namespace IISManager.Tests
                 Assert.Equal(true, Row(form, "one.test").Cells["ppath"].Value);
                 Assert.Equal(true, Row(form, "one.test").Cells["p32"].Value);
                 Assert.False(File.Exists(ErrorLog));
+
+                // 停止创建, clicked while a run goes on, stops it before its next line.
+                form.tbInfo.Text = "stop1.test\r\nstop2.test";
+                form.Button2.PerformClick();
+                Pump(() => !form.tbInfo.Enabled);
+                form.Button4.PerformClick();
+                Pump(() => form.tbInfo.Enabled);
+                Assert.Null(Site("stop2.test"));
             });
         }
 
@@ -284,7 +293,7 @@ namespace IISManager.Tests
 
                 form.导出ToolStripMenuItem.PerformClick();
                 string exported = "a.test|" + Path.Combine(Scratch, "a") + "|8083|a.test|True|False\r\n"
-                    + "b.test|" + Base + "WWWRoot\\b.test|80|b.test|False|True\r\n";
+                    + "b.test|" + Base + "WWWRoot\\b.test|80|b.test|False|False\r\n";
                 Assert.Equal(exported, form.tbInfo.Text);
                 Assert.Equal(exported, File.ReadAllText(list));
 
